@@ -9,14 +9,12 @@ from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
 class Handler(BaseHTTPRequestHandler):
     protocol_version = "HTTP/1.1"
 
-    def send(self, status, body, ctype="application/json"):
+    def send(self, status, body):
         self.send_response(status)
-        self.send_header("Content-Type", ctype)
-        if body is not None:
-            self.send_header("Content-Length", str(len(body)))
+        self.send_header("Content-Type", "application/json")
+        self.send_header("Content-Length", str(len(body)))
         self.end_headers()
-        if body is not None:
-            self.wfile.write(body)
+        self.wfile.write(body)
 
     def error(self, status, message):
         self.send(status, json.dumps({"error": {"message": message, "type": "invalid_request_error"}}).encode())
@@ -42,7 +40,7 @@ class Handler(BaseHTTPRequestHandler):
         try:
             for i in range(0, len(words), 2):
                 piece = " ".join(words[i:i + 2]) + (" " if i + 2 < len(words) else "")
-                self.wfile.write(b"data: " + json.dumps({"model": request["model"], "choices": [{"delta": {"content": piece}}]}).encode() + b"\n\n")
+                self.wfile.write(b"data: " + json.dumps({"choices": [{"delta": {"content": piece}}]}).encode() + b"\n\n")
                 self.wfile.flush()
                 time.sleep(0.3)
             self.wfile.write(b"data: [DONE]\n\n")
