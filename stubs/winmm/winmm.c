@@ -15,7 +15,7 @@
 
 typedef struct { char *data; int32_t length, recorded; void *user; uint32_t flags; int32_t loops; void *next, *reserved; } WAVEHDR;
 typedef struct { uint16_t tag, channels; uint32_t rate, bytes_per_sec; } WAVEFORMAT;
-enum { DONE = 1, PREPARED = 2, INQUEUE = 0x10, MAXQ = 64, BADDEVICEID = 2, ALLOCATED = 4, BADFORMAT = 32 };
+enum { DONE = 1, PREPARED = 2, INQUEUE = 0x10, MAXQ = 64, BADDEVICEID = 2, ALLOCATED = 4, INVALHANDLE = 5, BADFORMAT = 32 };
 
 static struct {
     int open, recording, count;
@@ -124,6 +124,8 @@ int waveInReset(void *handle)
 
 int waveInClose(void *handle)
 {
+    /* NAudio also closes before each open, with a null handle: only the open device has a thread to join. */
+    if (handle != &dev || !dev.open) return INVALHANDLE;
     pthread_mutex_lock(&dev.lock);
     dev.open = 0;
     pthread_mutex_unlock(&dev.lock);
