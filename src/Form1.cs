@@ -98,6 +98,7 @@ namespace Test_ChatGPT
         WaveFileWriter writer;
         MemoryStream ms;
         bool is_recording = false;
+        bool is_capturing = false;
 
         private void ReadAudioSources()
         {
@@ -142,8 +143,11 @@ namespace Test_ChatGPT
             {
                 writer.Write(e.Buffer, 0, e.BytesRecorded);
             };
+            // Raised on this thread once the capture thread has handed on its last buffer.
+            waveIn.RecordingStopped += (s, e) => is_capturing = false;
 
             waveIn.StartRecording();
+            is_capturing = true;
         }
 
         private void btStop_Click(object sender, EventArgs e)
@@ -151,6 +155,16 @@ namespace Test_ChatGPT
             try
             {
                 waveIn.StopRecording();
+                // The last buffers still come to DataAvailable after StopRecording returns, so the
+                // writer is finished (which writes the WAV header's lengths) only after RecordingStopped;
+                // Stop is disabled while the wait handles window messages.
+                btStop.Enabled = false;
+                while ( is_capturing ) Application.DoEvents();
+
+                writer.Dispose();
+                writer = null;
+                waveIn.Dispose();
+                waveIn = null;
 
                 ms.Position = 0;
 
@@ -160,11 +174,6 @@ namespace Test_ChatGPT
                     ms.Read(b, 0, (int)ms.Length);
                     fsw.Write(b, 0, b.Length);
                 }
-
-                writer.Dispose();
-                writer = null;
-                waveIn.Dispose();
-                waveIn = null;
 
                 // Rewinds after the copy above left the position at the end, so WaveFileReader
                 // starts at the header.
