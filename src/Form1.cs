@@ -168,6 +168,7 @@ namespace Test_ChatGPT
 
                 ms.Position = 0;
 
+                Directory.CreateDirectory(@"C:\temp");
                 using ( var fsw = new FileStream(@"C:\temp\audio.wav", FileMode.Create, FileAccess.Write) )
                 {
                     byte[] b = new byte[ms.Length];
