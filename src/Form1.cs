@@ -70,7 +70,7 @@ namespace Test_ChatGPT
         {
             edResponse.SuspendLayout();
             // A multiline TextBox breaks lines only on CR LF, so bare LF is converted.
-            edResponse.AppendText(msg.Replace("\n", Environment.NewLine));
+            edResponse.AppendText(msg.Replace("\r\n", "\n").Replace("\n", Environment.NewLine));
             edResponse.ScrollToCaret();
             edResponse.ResumeLayout();
         }
